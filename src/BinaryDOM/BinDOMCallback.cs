@@ -1,0 +1,16 @@
+using System;
+using Gartalia.DOMUtils;
+
+namespace Gartalia.BinaryDOM
+{
+    /// <summary>
+    /// Represents the method that will pls to handle for BinNode
+    /// </summary>
+    public delegate void BinEventHandler(Object sender, BinEventArgs e);
+
+    /// <summary>
+    /// Represents the method that will pls to handle for BinStruct
+    /// </summary>
+    public delegate void BinValidationEventHandler(object sender,
+    BinValidationEventArgs e);
+}

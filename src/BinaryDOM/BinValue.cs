@@ -1,0 +1,268 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Collections;
+using System.Text;
+
+using Gartalia.DOMUtils;
+using System.Runtime.CompilerServices;
+
+namespace Gartalia.BinaryDOM
+{
+    public class BinValue : BinNode
+    {
+        /// <summary>
+        /// Storage for the value
+        /// </summary>
+        protected Variant node;
+
+        /// <summary>
+        /// Creates void BinValue
+        /// </summary>
+        public BinValue()
+        {
+            node = new Variant();
+        }
+        /// <summary>
+        /// Creates BinValue of specified type initialized with default value
+        /// </summary>
+        /// <param name="typ"></param>
+        public BinValue(TypeCode typ)
+        {
+            node = new Variant(typ);
+        }
+        /// <summary>
+        /// Creates BinValue using specified Variant
+        /// </summary>
+        /// <param name="var"></param>
+        public BinValue(Variant var)
+        {
+            node = new Variant(var);
+        }
+        /// <summary>
+        /// Creates BinValue as reference or copy depending on copy field
+        /// </summary>
+        /// <param name="var"></param>
+        /// <param name="copy"></param>
+        public BinValue(Variant var, bool copy)
+        {
+            if (copy)
+            {
+                node = new Variant(var);
+            }
+            else
+            {
+                node = var;
+            }
+        }
+        /// <summary>
+        /// Copy constructor
+        /// </summary>
+        /// <param name="other"></param>
+        public BinValue(BinValue other) : base(other)
+        {
+            node = new Variant(other.node);
+        }
+
+        public override bool HasChildNodes
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override BinNodeList ChildNodes
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public bool IsPointer
+        {
+            get
+            {
+                return BinSchemaUtils.AnnotationExists(this.SchemaInfo, "pointer");
+            }
+
+        }
+
+        public long GetPointerLocation()
+        {
+            long loc = -1; 
+
+            BinDocument doc = this.OwnerDocument;
+
+            if (doc == null || doc.Schema == null || this.SchemaInfo == null || this.SchemaInfo.SchemaItem == null)
+                return loc;
+
+            if (BinSchemaUtils.AnnotationExists(this.SchemaInfo, "pointer"))
+            {
+                BinSchemaDirectoryElement dir = doc.Schema.FindDirectory(this.SchemaInfo.SchemaItem.GetAnnotationValue("pointer"));
+
+                if (dir != null)
+                {
+
+                    BinDomQuery query = new BinDomQuery();
+                    if (dir.rule == null || query.QueryToBool(this, new BinPathExpression(dir.rule)))
+                    {
+                        // calculate absolute value
+                        if (dir.pointer != null)
+                        {
+                            loc = query.QueryToNumber(this, new BinPathExpression(dir.pointer));
+                        }
+                        else
+                        {
+                            loc = (long)this.Value;
+                        }
+                    }
+                }
+                
+            }
+
+            return loc;
+
+        }
+
+        public Variant Value
+        {
+            get
+            {
+                return node;
+            }
+        }
+        public TypeCode VarType
+        {
+            get { return node.VarType; }
+        }
+        public override object Clone()
+        {
+            return new BinValue(this);
+        }
+        public override IEnumerator GetEnumerator()
+        {
+            return null;
+        }
+
+        public override long Size
+        {
+            get { return node.TypeSize; }
+        }
+
+        public override long Capacity
+        {
+            get
+            {
+                return node.TypeSize;
+            }
+        }
+
+
+        public override long Count
+        {
+            get { return 1; }
+        }
+        public bool BigEndian
+        {
+            get
+            {
+                return node.BigEndian;
+            }
+            set
+            {
+                node.BigEndian = value;
+            }
+        }
+        public override BinStorage InnerBin
+        {
+            get
+            {
+                BinStorage bin = new BinStorage();
+                bin.AddRange(node.GetValueArray());
+                return bin;
+            }
+            set
+            {
+                node.SetValueArray(value.GetRange(0, node.TypeSize));
+                ContentChanged();
+            }
+        }
+        public override Stream InnerBinStream
+        {
+            get
+            {
+                return new MemoryStream(node.GetValueArray(), false);
+            }
+        }        
+
+        public override BinNodeType NodeType
+        {
+            get { return BinNodeType.VALUE; }
+        }
+
+        public override long GetVirtualPosition(BinNode node)
+        {
+            return 0;
+        }
+
+        public override void WriteTo(Stream str)
+        {
+            node.WriteTo(str);
+        }
+        public override void ReadFrom(Stream str, BinEventHandler handler)
+        {
+            try
+            {
+                node.ReadFrom(str);
+            }
+            catch (Exception)
+            {
+                Panic("Error reading value", handler); 
+            }
+            ContentChanged();
+            if (SchemaInfo != null)
+                SchemaInfo.Validity = true;
+        }
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder(node.ToString());
+            sb.Append(';');
+            sb.Append(DumpDependencies());
+            sb.Append(Environment.NewLine);
+
+            return sb.ToString();
+
+        }
+        public override string Description
+        {
+            get
+            {
+                string desc = string.Empty;
+                if (this.SchemaInfo != null)
+                {
+                    if (this.SchemaInfo.SchemaItem != null)
+                    {
+                        desc = this.SchemaInfo.SchemaItem.Name + ": ";
+                    }
+                    if (this.SchemaInfo.SchemaType != null)
+                    {
+                        desc = desc + this.SchemaInfo.SchemaType.ToString();
+                    }
+                    else
+                    {
+                        desc = desc + this.node.TypeName;
+                    }
+                }
+                else
+                {
+                    desc = this.node.TypeName;
+                }
+                return desc;
+            }
+        }
+
+
+    }
+}
