@@ -120,7 +120,7 @@ namespace Gartalia.BinaryDOM
     /// Gives the runtime type used to hold a value of each item type. Char items are held as bytes
     /// and wide chars as 16-bit unsigned values. Structs and unknown codes fall back to Int64.
     /// </summary>
-    public static TypeCode BinTypeCode2TypeCode(BinTypeCode code)
+    public static TypeCode BinTypeCode2TypeCode(this BinTypeCode code)
     {
       switch (code)
       {
@@ -193,7 +193,7 @@ namespace Gartalia.BinaryDOM
 		/// Lookup order matches GetAnnotation: the item first, then a struct type's structure only
 		/// when the item reports no such annotation.
 		/// </summary>
-		public static bool AnnotationExists(IBinSchemaInfo info, string annotation)
+		public static bool AnnotationExists(this IBinSchemaInfo info, string annotation)
 		{
 			bool exists = false;
 			if (info != null)

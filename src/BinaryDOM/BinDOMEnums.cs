@@ -33,6 +33,10 @@ namespace Gartalia.BinaryDOM {
     enum BinSchemaRType
     {
         /// <summary>
+        /// The code the tokenizer gives a word that is not registered (identifier or number).
+        /// </summary>
+        RT_UNKNOWN = 0,
+        /// <summary>
         /// Type codes start at 100. The big-endian variants sit next to their little-endian forms.
         /// </summary>
         RT_U8 = 100,

@@ -118,17 +118,17 @@ namespace Gartalia.BinaryDOM
       references[(int)RefElType.REF_CONTEXT] = FindContext;
       references[(int)RefElType.REF_FIELD] = FindField;
       references[(int)RefElType.REF_INDEX] = FindIndex;
-      references[(int)RefElType.REF_FUNCTION] = FindFunction;
+      references[(int)RefElType.REF_FUNC] = FindFunction;
 
       // initialize array of variant functions
       functions_v = new FuncHandlerVariant[MAX_VARFUNCS];
 
       // initialize functions list
-      functions_v[(int)FuncType.FN_BOOL] = FnBoolean;
+      functions_v[(int)FuncType.FN_BOOLEAN] = FnBoolean;
       // Variant functions are indexed directly by FuncType value. CallFunction routes any ftype
       // below MAX_VARFUNCS here, so every variant FuncType must be less than 100.
-      functions_v[(int)FuncType.FN_NUM] = FnNumber;
-      functions_v[(int)FuncType.FN_STR] = FnString;
+      functions_v[(int)FuncType.FN_NUMBER] = FnNumber;
+      functions_v[(int)FuncType.FN_STRING] = FnString;
       functions_v[(int)FuncType.FN_U8] = FnU8;
       functions_v[(int)FuncType.FN_S8] = FnS8;
       functions_v[(int)FuncType.FN_U16] = FnU16;
@@ -137,15 +137,15 @@ namespace Gartalia.BinaryDOM
       functions_v[(int)FuncType.FN_S32] = FnS32;
       functions_v[(int)FuncType.FN_U64] = FnU64;
       functions_v[(int)FuncType.FN_S64] = FnS64;
-      functions_v[(int)FuncType.FN_FLOAT] = FnSingle;
+      functions_v[(int)FuncType.FN_SINGLE] = FnSingle;
       functions_v[(int)FuncType.FN_DOUBLE] = FnDouble;
-      functions_v[(int)FuncType.FN_POW] = FnPower;
+      functions_v[(int)FuncType.FN_POWER] = FnPower;
       functions_v[(int)FuncType.FN_SUM] = FnSum;
       functions_v[(int)FuncType.FN_NAME] = FnName;
       functions_v[(int)FuncType.FN_TYPE] = FnType;
       functions_v[(int)FuncType.FN_ARRAYOF] = FnArrayOf;
       functions_v[(int)FuncType.FN_ISARRAY] = FnIsArray;
-      functions_v[(int)FuncType.FN_ISRECORD] = FnIsRecord;
+      functions_v[(int)FuncType.FN_ISSTRUCT] = FnIsRecord;
       functions_v[(int)FuncType.FN_ISSCALAR] = FnIsScalar;
       functions_v[(int)FuncType.FN_FALSE] = FnFalse;
       functions_v[(int)FuncType.FN_TRUE] = FnTrue;
@@ -159,24 +159,24 @@ namespace Gartalia.BinaryDOM
       functions_v[(int)FuncType.FN_LOOKUP] = FnLookup;
       functions_v[(int)FuncType.FN_INDEX] = FnIndex;
 
-      functions_v[(int)FuncType.FN_OP_DIV] = FnOpDiv;
-      functions_v[(int)FuncType.FN_OP_EQU] = FnOpEqu;
-      functions_v[(int)FuncType.FN_OP_LAND] = FnOpLAnd;
-      functions_v[(int)FuncType.FN_OP_LESS] = FnOpLess;
-      functions_v[(int)FuncType.FN_OP_LESS_EQU] = FnOpLessEqu;
-      functions_v[(int)FuncType.FN_OP_LOR] = FnOpLOr;
-      functions_v[(int)FuncType.FN_OP_LSHIFT] = FnOpLShift;
-      functions_v[(int)FuncType.FN_OP_MINUS] = FnOpMinus;
-      functions_v[(int)FuncType.FN_OP_MORE] = FnOpMore;
-      functions_v[(int)FuncType.FN_OP_MORE_EQU] = FnOpMoreEqu;
-      functions_v[(int)FuncType.FN_OP_MUL] = FnOpMul;
-      functions_v[(int)FuncType.FN_OP_NE] = FnOpNe;
-      functions_v[(int)FuncType.FN_OP_PLUS] = FnOpPlus;
-      functions_v[(int)FuncType.FN_OP_REM] = FnOpRem;
-      functions_v[(int)FuncType.FN_OP_RSHIFT] = FnOpRShift;
-      functions_v[(int)FuncType.FN_OP_XOR] = FnOpXor;
+      functions_v[(int)FuncType.FN_DIV] = FnOpDiv;
+      functions_v[(int)FuncType.FN_EQU] = FnOpEqu;
+      functions_v[(int)FuncType.FN_LAND] = FnOpLAnd;
+      functions_v[(int)FuncType.FN_LESS] = FnOpLess;
+      functions_v[(int)FuncType.FN_LESS_EQU] = FnOpLessEqu;
+      functions_v[(int)FuncType.FN_LOR] = FnOpLOr;
+      functions_v[(int)FuncType.FN_LSHIFT] = FnOpLShift;
+      functions_v[(int)FuncType.FN_MINUS] = FnOpMinus;
+      functions_v[(int)FuncType.FN_MORE] = FnOpMore;
+      functions_v[(int)FuncType.FN_MORE_EQU] = FnOpMoreEqu;
+      functions_v[(int)FuncType.FN_MUL] = FnOpMul;
+      functions_v[(int)FuncType.FN_NE] = FnOpNe;
+      functions_v[(int)FuncType.FN_PLUS] = FnOpPlus;
+      functions_v[(int)FuncType.FN_REM] = FnOpRem;
+      functions_v[(int)FuncType.FN_RSHIFT] = FnOpRShift;
+      functions_v[(int)FuncType.FN_XOR] = FnOpXor;
 
-      functions_v[(int)FuncType.FN_ISWHITESPACE] = FnIsWhitespace;
+      functions_v[(int)FuncType.FN_ISWS] = FnIsWhitespace;
       functions_v[(int)FuncType.FN_ISDIGIT] = FnIsDigit;
       functions_v[(int)FuncType.FN_ISLETTER] = FnIsLetter;
       functions_v[(int)FuncType.FN_ISLETTERORDIGIT] = FnIsLetterOrDigit;
@@ -193,8 +193,8 @@ namespace Gartalia.BinaryDOM
       functions_n[(int)FuncType.FN_SLICE - MAX_VARFUNCS] = FnSlice;
       functions_n[(int)FuncType.FN_ALTERVIEW - MAX_VARFUNCS] = FnAlterview;
 
-      functions_n[(int)FuncType.FN_OP_AND - MAX_VARFUNCS] = FnOpAnd;
-      functions_n[(int)FuncType.FN_OP_OR - MAX_VARFUNCS] = FnOpOr;
+      functions_n[(int)FuncType.FN_AND - MAX_VARFUNCS] = FnOpAnd;
+      functions_n[(int)FuncType.FN_OR - MAX_VARFUNCS] = FnOpOr;
 
       // construct predicate index stack
       indexes = new Stack<long>();

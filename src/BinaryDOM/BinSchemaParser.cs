@@ -677,6 +677,7 @@ namespace Gartalia.BinaryDOM
 			BinSchemaType type = new BinSchemaType();
 			string str;
 			code = NextLexemaChecked(out str);
+			type.LineNumber = tokenizer.Line;
 			// An identifier that is not a built-in type is taken as a reference to a named struct.
 			// It is resolved by name elsewhere.
 			if (code == (int)BinSchemaRType.RT_UNKNOWN)
@@ -1005,7 +1006,7 @@ namespace Gartalia.BinaryDOM
 			}
 			string str = sb.ToString().Trim();
 			if (str.Length == 0)
-				Panic("Empty array dimension");
+				Panic("Empty array dimension", null);
 			return str;
 		}
 		#region Constants 

@@ -23,6 +23,6 @@ namespace Gartalia.BinaryDOM
         /// <summary>
         /// Validity flag
         /// </summary>
-        bool Validity { get; }
+        bool Validity { get; set; }
     }
 }

@@ -412,7 +412,7 @@ namespace Gartalia.DOMUtils
 					opers.Push(operations[i]);
 				else
 				{
-					if (opers.Peek().priortity >= operations[i].priortity)
+					while ((opers.Peek().operation != CalcOP.OP_NOOP) && (opers.Peek().operation != CalcOP.OP_FUNC) && (opers.Peek().priortity >= operations[i].priortity))
 						CalcHandler.AddOperator(opers.Pop().operation);
 					opers.Push(operations[i]);
 				}
