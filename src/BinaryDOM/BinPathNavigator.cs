@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Gartalia.BinaryDOM
 {
     /// <summary>
@@ -8,10 +10,10 @@ namespace Gartalia.BinaryDOM
         readonly BinNode start;
 
         /// <summary>
-        /// The list entry of the node returned last, so a walk that passes each returned node
-        /// back in does not search the parent's list at every step.
+        /// The list entries from a child of the start node down to the node returned last, so a
+        /// walk that passes each returned node back in never searches a list.
         /// </summary>
-        HugeListNode<BinNode> current;
+        readonly Stack<HugeListNode<BinNode>> path = new();
 
         public BinPathNavigator(BinNode node)
         {
@@ -25,25 +27,42 @@ namespace Gartalia.BinaryDOM
         /// </summary>
         public BinNode Descendant(BinNode node)
         {
-            HugeListNode<BinNode> entry = current is not null && current.Value == node ? current : null;
-            current = null;
+            if (path.Count == 0 ? node != start : path.Peek().Value != node)
+                FindPath(node);
             if (node.HasChildNodes)
             {
-                current = node.ChildNodes.First;
-                return current.Value;
+                path.Push(node.ChildNodes.First);
+                return node.ChildNodes.First.Value;
             }
-            while (node != start && node.ParentNode is not null)
+            while (path.Count > 0)
             {
-                entry ??= node.ParentNode.ChildNodes.Find(node);
-                if (entry is not null && entry.Next is not null)
+                HugeListNode<BinNode> entry = path.Pop();
+                if (entry.Next is not null)
                 {
-                    current = entry.Next;
-                    return current.Value;
+                    path.Push(entry.Next);
+                    return entry.Next.Value;
                 }
-                node = node.ParentNode;
-                entry = null;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Rebuilds path for a node that is not the one returned last, searching each parent's
+        /// list once on the way up to the start node.
+        /// </summary>
+        private void FindPath(BinNode node)
+        {
+            List<HugeListNode<BinNode>> entries = [];
+            for (; node != start && node.ParentNode is not null; node = node.ParentNode)
+            {
+                HugeListNode<BinNode> entry = node.ParentNode.ChildNodes.Find(node);
+                if (entry is null)
+                    break;
+                entries.Add(entry);
+            }
+            path.Clear();
+            for (int i = entries.Count - 1; i >= 0; i--)
+                path.Push(entries[i]);
         }
     }
 }

@@ -453,13 +453,19 @@ namespace Gartalia.BinaryDOM
             if (CurItem.rep != null)
             {
                 long arrayMax;
+                BinNodeList sizedBy = null;
+                int before = (int)CurObj.ChildNodes.Count;
                 if (BinSchemaUtils.IsAny(CurItem.rep))
                 {
                     arrayMax = long.MaxValue;
                 }
                 else
                 {
+                    // The size query records the nodes it read on CurObj; they belong to the array.
+                    BinNodeList deps = CurObj.Dependencies;
+                    CurObj.Dependencies = null;
                     arrayMax = query.QueryToNumber(CurObj, new BinPathExpression(CurItem.rep));
+                    (sizedBy, CurObj.Dependencies) = (CurObj.Dependencies, deps);
                 }
                 if (arrayMax > 0)
                 {
@@ -493,6 +499,11 @@ namespace Gartalia.BinaryDOM
                 {
                     Error("Calculated size of array is zero");
                     retval = false;
+                }
+                if (sizedBy is not null)
+                {
+                    foreach (BinNode child in CurObj.ChildNodes.Skip(before))
+                        child.Dependencies = sizedBy;
                 }
             }
             else if (CurItem.Types.Count > 1)

@@ -182,6 +182,14 @@ namespace Gartalia.BinaryDOM
             return copy;
         }
 
+        /// <summary>
+        /// The bytes in hex, for node dumps, e.g. "07-08-0A".
+        /// </summary>
+        public override string ToString()
+        {
+            return BitConverter.ToString(GetRange(0, Count));
+        }
+
         public void Dispose()
         {
             Dispose(true);

@@ -283,7 +283,7 @@ namespace Gartalia.BinaryDOM
             {
                 // last element is incomplete so remove it..
                 read = read - toread;
-                storage.Count = read;
+                storage.Count -= toread;
             }
             actual_size += read / ElementSize;
             ContentChanged();

@@ -78,7 +78,7 @@ namespace Gartalia.BinaryDOM {
 					break;
 				case OperandFlags.OP_CHAR:
 					if( name.Length != 1 )
-						throw Misplaced( "'" + name + "'" );
+						throw new CompileException( $"Incorrect character '{name}'" );
 					value = new Variant( TypeCode.UInt16 );
 					value.Assign( (long)name[ 0 ] );
 					value.Convert( TypeCode.UInt16 );

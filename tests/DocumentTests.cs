@@ -1,0 +1,104 @@
+using Gartalia.BinaryDOM;
+using Xunit;
+
+namespace BinaryDOM.Tests;
+
+public class DocumentTests
+{
+    static readonly string Big = TF.Head + "[mime_type=\"application/x-big\"]\ndocument Big { uint8[100] x; }\n";
+
+    [Fact]
+    public void LoadDocument_ByExtension_ReadsTree()
+    {
+        var doc = TF.Doc();
+        Assert.Equal(["3", "4660", "10,20,30", "B", "", "9 8"], new[] { "n", "be", "recs.val", "type(alt)", "opt", "rest" }.Select(q => TF.Q(doc, q)));
+    }
+
+    [Fact]
+    public void LoadDocument_WithoutExtension_TriesEveryDocument()
+    {
+        var set = TF.Set(Big, TF.Main);
+        var file = TF.File("any.bin", TF.Data);
+        Assert.Null(set.LoadDocument(file, true, false));
+        Assert.Equal("Test", set.LoadDocument(file, false, false).Description);
+    }
+
+    [Fact]
+    public void LoadDocumentAs_PicksByMime() =>
+        Assert.Equal("Test", TF.Set(Big, TF.Main).LoadDocumentAs(TF.File("mime.bin", TF.Data), "application/x-test", false).Description);
+
+    [Fact]
+    public void LoadDocument_NoFit_NullAndNoSchemaFound()
+    {
+        var set = TF.Set(TF.Main);
+        Assert.Null(set.LoadDocument(TF.File("short.tst", [1, 2]), true, false));
+        Assert.Contains("No schema found", set.DocumentErrors.Last().Single().Exception.Message);
+    }
+
+    [Fact]
+    public void Pointer_WithDirectory_Resolves()
+    {
+        var doc = TF.Doc(TF.Head + "struct Blk { uint8 a; uint8 b; }\ndirectory Dir { type Blk; }\n[extension=\"ptr\"]\ndocument P { [pointer=Dir] uint32 ptr; [dataheap] uint8[*] heap; }\n", [6, 0, 0, 0, 1, 2, 7, 8, 3], "ptr");
+        var a = doc.FindNodeByPosition(6);
+        Assert.Equal("6 Blk 7", $"{((BinValue)doc[0]).GetPointerLocation()} {a.ParentNode.Description} {TF.Str(a)}");
+    }
+
+    [Fact]
+    public void DetectDependencies_ArrayNamesItsCount()
+    {
+        var set = TF.Set(TF.Head + "[extension=\"dep\"]\ndocument D { uint8 n; uint16[n * 2] arr; }\n");
+        var doc = set.LoadDocument(TF.File("a.dep", [1, 5, 0, 6, 0]), true, true);
+        Assert.Equal("n: uint8", string.Join(",", doc[1].Dependencies?.Select(d => d.Description) ?? []));
+    }
+
+    static BinValue V(TypeCode t, long v, bool be = false)
+    {
+        var x = BinDocument.CreateValue(t, v);
+        x.BigEndian = be;
+        return x;
+    }
+
+    static (BinDocument, List<string>) Validated(bool bigEndian)
+    {
+        var doc = new BinDocument();
+        BinStruct Rec(int k, int v) => BinDocument.CreateStructure([V(TypeCode.Byte, k), V(TypeCode.UInt16, v)]);
+        foreach (var n in new BinNode[] { V(TypeCode.UInt32, 3), V(TypeCode.UInt16, 0x1234, bigEndian), Rec(1, 10), Rec(2, 20), Rec(1, 30),
+            BinDocument.CreateStructure([V(TypeCode.Byte, 2), V(TypeCode.UInt32, 256, true)]), BinDocument.CreateValueArray(TypeCode.Byte, 2, [9, 8]) })
+            doc.AppendChild(n);
+        var errors = new List<string>();
+        doc.Validate(TF.Set(TF.Main)[0], (s, e) => errors.Add(e.Exception.Message));
+        return (doc, errors);
+    }
+
+    [Fact]
+    public void Validate_BuiltDom_MatchesSchema()
+    {
+        var (doc, errors) = Validated(true);
+        Assert.Empty(errors);
+        Assert.Equal("20", TF.Q(doc, "recs[1].val"));
+        var ms = new MemoryStream();
+        doc.WriteTo(ms);
+        Assert.Equal(TF.Data, ms.ToArray());
+    }
+
+    [Fact]
+    public void Validate_WrongByteOrder_Reported() => Assert.Contains("Value node has wrong byte order", Validated(false).Item2);
+
+    [Fact]
+    public void WriteTo_GivesBackBytesRead()
+    {
+        var ms = new MemoryStream();
+        TF.Doc().WriteTo(ms);
+        Assert.Equal(TF.Data, ms.ToArray());
+    }
+
+    [Fact]
+    public void FindNodeByPosition_And_Enumerator_WalkTree()
+    {
+        var doc = TF.Doc();
+        Assert.Equal("3,4660,1,10,2,9 8,-", string.Join(",", new long[] { 0, 5, 6, 8, 15, 21, 22 }.Select(p => doc.FindNodeByPosition(p) is { } n ? TF.Str(n) : "-")));
+        var all = new BinDocumentEnumerator(doc).ToList();
+        Assert.Same(doc, all[0]);
+        Assert.Equal("0,0,4,6,6,7,9,9,10,12,12,13,15,15,16,20", string.Join(",", all.Select(n => n.Position)));
+    }
+}
