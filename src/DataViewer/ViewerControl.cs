@@ -28,6 +28,7 @@ namespace Gartalia.DataViewer
         public ViewerControl()
         {
             InitializeComponent();
+            hexBox.SelectionStartChanged += (s, e) => LookupBack();   // The tree follows the hex cursor.
             treeBDOM.ImageIndex = -1;
         }
 
