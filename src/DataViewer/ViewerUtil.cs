@@ -203,7 +203,7 @@ namespace Gartalia.DataViewer
             switch (a_node.NodeType)
             {
                 case BinNodeType.VALUE:
-                    // The value is cast straight to string, so it must already be a string.
+                    // The cast to string formats a value of any type.
                     retval.Add((string)((BinValue)a_node).Value);
                     break;
                 case BinNodeType.VALUEARRAY:
