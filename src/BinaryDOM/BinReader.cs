@@ -643,7 +643,7 @@ namespace Gartalia.BinaryDOM
                 {
                     BigEndian = st.BigEndian
                 };
-                var si = new BinSchemaInfo(CurItem, st, false);
+                var si = new BinSchemaInfo(CurItem, st, true);
                 var.SchemaInfo = si;
                 var.Position = buffer.Position;
                 if (!buffer.FillArray(var))
@@ -704,7 +704,7 @@ namespace Gartalia.BinaryDOM
                 {
                     BigEndian = st.BigEndian
                 };
-                var si = new BinSchemaInfo(CurItem, st, false);
+                var si = new BinSchemaInfo(CurItem, st, true);
                 var.SchemaInfo = si;
                 var.Position = buffer.Position;
                 var lr = CurObj.ChildNodes.Last;

@@ -547,7 +547,7 @@ namespace Gartalia.BinaryDOM {
 				return ValidateDataheap( ref binNode, ArraySize );
 			//hard type
 			bool ok = true;
-			BinSchemaInfo bsfInfo = new( CurItem, typ, false );
+			BinSchemaInfo bsfInfo = new( CurItem, typ, true );
 			binNode.SchemaInfo = bsfInfo;
 			if( binNode.NodeType != BinNodeType.VALUEARRAY ) {
 				Error( binNode, "Type of node does not correspond schema" );
@@ -579,7 +579,7 @@ namespace Gartalia.BinaryDOM {
 				return ValidateDataheap( ref binNode, ArraySize );
 			//hard type
 			bool ok = true;
-			BinSchemaInfo bsfInfo = new( CurItem, typ, false );
+			BinSchemaInfo bsfInfo = new( CurItem, typ, true );
 			binNode.SchemaInfo = bsfInfo;
 			if( binNode.NodeType != BinNodeType.VALUEARRAY ) {
 				Error( binNode, "Type of node does not correspond schema" );

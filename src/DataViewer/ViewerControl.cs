@@ -393,7 +393,16 @@ namespace Gartalia.DataViewer
             else if (bn.HasAlternateView)
             {
                 // Errors raised while building the alternate view go out through BinError.
-                BinNode alt = bn.GetAlternateView("", this.ErrorHandler);
+                BinNode alt;
+                try
+                {
+                    alt = bn.GetAlternateView("", this.ErrorHandler);
+                }
+                catch (BinException ex)
+                {
+                    ReportError(ex.Message);
+                    return;
+                }
                 using (AlternativeViewForm dlg = new AlternativeViewForm())
                 {
                     dlg.RootNode = alt;
