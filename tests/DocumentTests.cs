@@ -46,9 +46,11 @@ public class DocumentTests
     [Fact]
     public void DetectDependencies_ArrayNamesItsCount()
     {
-        var set = TF.Set(TF.Head + "[extension=\"dep\"]\ndocument D { uint8 n; uint16[n * 2] arr; }\n");
-        var doc = set.LoadDocument(TF.File("a.dep", [1, 5, 0, 6, 0]), true, true);
+        var set = TF.Set(TF.Head + "struct R { uint8 t; AcceptRule t == 1; }\n[extension=\"dep\"]\ndocument D { uint8 n; uint16[n * 2] arr; R[n] rs; }\n");
+        var doc = set.LoadDocument(TF.File("a.dep", [1, 5, 0, 6, 0, 1]), true, true);
         Assert.Equal("n: uint8", string.Join(",", doc[1].Dependencies?.Select(d => d.Description) ?? []));
+        // A struct element keeps what its own accept rule read beside its size.
+        Assert.Equal("t: uint8,n: uint8", string.Join(",", doc[2].Dependencies?.Select(d => d.Description) ?? []));
     }
 
     static BinValue V(TypeCode t, long v, bool be = false)

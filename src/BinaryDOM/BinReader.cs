@@ -454,7 +454,7 @@ namespace Gartalia.BinaryDOM
             {
                 long arrayMax;
                 BinNodeList sizedBy = null;
-                int before = (int)CurObj.ChildNodes.Count;
+                HugeListNode<BinNode> last = CurObj.ChildNodes.Last;
                 if (BinSchemaUtils.IsAny(CurItem.rep))
                 {
                     arrayMax = long.MaxValue;
@@ -502,8 +502,15 @@ namespace Gartalia.BinaryDOM
                 }
                 if (sizedBy is not null)
                 {
-                    foreach (BinNode child in CurObj.ChildNodes.Skip(before))
-                        child.Dependencies = sizedBy;
+                    for (var child = last is null ? CurObj.ChildNodes.First : last.Next; child is not null; child = child.Next)
+                    {
+                        child.Value.Dependencies ??= new BinNodeList();
+                        foreach (BinNode dep in sizedBy)
+                        {
+                            if (!child.Value.Dependencies.Contains(dep))
+                                child.Value.Dependencies.Add(dep);
+                        }
+                    }
                 }
             }
             else if (CurItem.Types.Count > 1)

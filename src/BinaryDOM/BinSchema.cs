@@ -44,7 +44,7 @@ namespace Gartalia.BinaryDOM
         private BinValidationEventHandler link_handler;
         private bool link_errors;
 
-        public BinSchema()
+        private BinSchema()
         {
             Credits = string.Empty;
             Comments = string.Empty;

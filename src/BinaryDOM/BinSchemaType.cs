@@ -21,48 +21,13 @@ namespace Gartalia.BinaryDOM {
 		}
 
 		/// <summary>
-		/// A type by code; built-in types get their schema spelling, a structure type no name.
+		/// A type by code. The byte type of data heap pieces gets its schema spelling; a structure
+		/// type has no name.
 		/// </summary>
 		public BinSchemaType(BinTypeCode code) : this() {
 			TypeCode = code;
-			switch (code) {
-				case BinTypeCode.ITEM_U8:
-					Name = "uint8";
-					break;
-				case BinTypeCode.ITEM_S8:
-					Name = "int8";
-					break;
-				case BinTypeCode.ITEM_U16:
-					Name = "uint16";
-					break;
-				case BinTypeCode.ITEM_S16:
-					Name = "int16";
-					break;
-				case BinTypeCode.ITEM_U32:
-					Name = "uint32";
-					break;
-				case BinTypeCode.ITEM_S32:
-					Name = "int32";
-					break;
-				case BinTypeCode.ITEM_U64:
-					Name = "uint64";
-					break;
-				case BinTypeCode.ITEM_S64:
-					Name = "int64";
-					break;
-				case BinTypeCode.ITEM_CHAR:
-					Name = "char";
-					break;
-				case BinTypeCode.ITEM_WCHAR:
-					Name = "wchar";
-					break;
-				case BinTypeCode.ITEM_FLOAT:
-					Name = "float";
-					break;
-				case BinTypeCode.ITEM_DOUBLE:
-					Name = "double";
-					break;
-			}
+			if (code == BinTypeCode.ITEM_U8)
+				Name = "uint8";
 		}
 
 		/// <summary>

@@ -28,7 +28,8 @@ namespace Gartalia.DataViewer
         public ViewerControl()
         {
             InitializeComponent();
-            hexBox.SelectionStartChanged += (s, e) => LookupBack();   // The tree follows the hex cursor.
+            // The tree follows the hex cursor.
+            hexBox.SelectionStartChanged += (s, e) => LookupBack();
             treeBDOM.ImageIndex = -1;
         }
 

@@ -38,7 +38,7 @@ namespace Be.Windows.Forms {
 
 	/// <summary>
 	/// Read-only view of a stream, read a block at a time. The stream stays the caller's: it is
-	/// neither owned nor closed here. A stream that cannot seek is copied into memory first.
+	/// neither owned nor closed here.
 	/// </summary>
 	public class DynamicFileByteProvider : IByteProvider {
 		private const int BlockSize = 4096;
@@ -48,11 +48,6 @@ namespace Be.Windows.Forms {
 		private int m_blockCount;
 
 		public DynamicFileByteProvider(Stream stream) {
-			if (!stream.CanSeek) {
-				var copy = new MemoryStream();
-				stream.CopyTo(copy);
-				stream = copy;
-			}
 			m_stream = stream;
 			Length = stream.Length;
 		}

@@ -48,7 +48,6 @@ namespace Be.Windows.Forms {
 		}
 
 		public event EventHandler SelectionStartChanged;
-		public event EventHandler SelectionLengthChanged;
 
 		public bool LineInfoVisible { get => m_lineInfoVisible; set { m_lineInfoVisible = value; UpdateScroll(); } }
 		public bool StringViewVisible { get => m_stringViewVisible; set { m_stringViewVisible = value; UpdateScroll(); } }
@@ -149,17 +148,14 @@ namespace Be.Windows.Forms {
 			}
 		}
 
-		/// <summary>Sets the selection and raises the events of the values that changed.</summary>
+		/// <summary>Sets the selection and raises SelectionStartChanged when the start changed.</summary>
 		private void SetSelection(long start, long length) {
-			bool startChanged = start != m_start, lengthChanged = length != m_length;
+			bool startChanged = start != m_start;
 			m_start = start;
 			m_length = length;
 			Invalidate();
 			if (startChanged) {
 				SelectionStartChanged?.Invoke(this, EventArgs.Empty);
-			}
-			if (lengthChanged) {
-				SelectionLengthChanged?.Invoke(this, EventArgs.Empty);
 			}
 		}
 
