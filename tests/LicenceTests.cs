@@ -9,10 +9,10 @@ namespace BinaryDOM.Tests;
 /// <summary>Each test puts back the ID file it found and resets the cached status.</summary>
 public class LicenceTests
 {
-    static readonly string Key = FileManager.GetFileName(FileLocation.LOC_ROOT, "BinaryDOM.key");
+    internal static readonly string Key = FileManager.GetFileName(FileLocation.LOC_ROOT, "BinaryDOM.key");
     static void Reset() => typeof(Licenser).GetField("status", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, LicenseStatus.Unchecked);
 
-    static void WithIdFile(Action setup, Action check)
+    internal static void WithIdFile(Action setup, Action check)
     {
         var saved = File.Exists(Key) ? File.ReadAllBytes(Key) : null;
         Reset();

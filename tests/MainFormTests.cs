@@ -108,25 +108,8 @@ public class AlternativeViewWindowTests : UiTest
 /// <summary>Issue 7: licence text and the Register window. Each test puts back the ID file it found and resets the cached status; nothing is ever registered.</summary>
 public class RegisterWindowTests : UiTest
 {
-    static readonly string Key = FileManager.GetFileName(FileLocation.LOC_ROOT, "BinaryDOM.key");
-    static void Reset() => typeof(Licenser).GetField("status", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, LicenseStatus.Unchecked);
-
-    static void WithIdFile(Action setup, Action check)
-    {
-        var saved = File.Exists(Key) ? File.ReadAllBytes(Key) : null;
-        try
-        {
-            Reset();
-            setup();
-            Reset();
-            check();
-        }
-        finally
-        {
-            if (saved == null) File.Delete(Key); else File.WriteAllBytes(Key, saved);
-            Reset();
-        }
-    }
+    static readonly string Key = LicenceTests.Key;
+    static void WithIdFile(Action setup, Action check) => LicenceTests.WithIdFile(setup, check);
 
     [Fact]
     public void Trial_Unregistered_RegisterShowsStatus_RefusesWrongCode() => WithIdFile(() => File.Delete(Key), () =>
