@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows.Forms;
 using Gartalia.BinaryDOM;
 using Gartalia.DataViewer;
