@@ -77,7 +77,8 @@ document DV { [pointer=Dir, helpstring=""block offset""] uint32 ptr; [alterview=
 
     /// <summary>
     /// Runs run; each modal window it opens, nested ones too, goes to the next answer. A window
-    /// beyond the answers is closed and fails the test, as does an answer left unused.
+    /// beyond the answers is closed and fails the test, as does an answer left unused. A timer
+    /// keeps the modal loops waking, so a closed dialog ends; past ten seconds it closes them all.
     /// </summary>
     public static void Modal(Action run, params Action<Form>[] answers)
     {
@@ -85,9 +86,10 @@ document DV { [pointer=Dir, helpstring=""block offset""] uint32 ptr; [alterview=
         var seen = new HashSet<Form>();
         var extra = new List<string>();
         Exception error = null;
+        IEnumerable<Form> open() => Application.OpenForms.Cast<Form>().Where(x => x.Modal && x.Visible).ToList();
         EventHandler idle = (s, e) =>
         {
-            var f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible && !seen.Contains(x));
+            var f = open().LastOrDefault(x => !seen.Contains(x));
             if (f == null)
                 return;
             seen.Add(f);
@@ -95,9 +97,20 @@ document DV { [pointer=Dir, helpstring=""block offset""] uint32 ptr; [alterview=
             try { queue.Dequeue()(f); }
             catch (Exception ex) { error ??= ex; f.Close(); }
         };
+        var deadline = DateTime.Now.AddSeconds(10);
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            if (DateTime.Now < deadline)
+                return;
+            error ??= new TimeoutException("dialog left open: " + string.Join(", ", open().Select(Text)));
+            foreach (var f in open())
+                f.Close();
+        };
         Application.Idle += idle;
+        timer.Start();
         try { run(); }
-        finally { Application.Idle -= idle; }
+        finally { Application.Idle -= idle; timer.Stop(); }
         if (error != null)
             ExceptionDispatchInfo.Capture(error).Throw();
         Assert.Empty(extra);
