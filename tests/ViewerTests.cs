@@ -145,9 +145,16 @@ public abstract class UiTest : IDisposable
     readonly Dictionary<string, byte[]> files;
     readonly HashSet<string> dirs;
 
-    static IEnumerable<string> Files() => Roots.Where(Directory.Exists).SelectMany(r => Directory.GetFiles(r, "user.config", SearchOption.AllDirectories))
-        .Concat([Path.Combine(Home, ".mono", "mwf_config"), Path.Combine(Home, ".recently-used")]).Where(File.Exists).Distinct();
-    static IEnumerable<string> Dirs() => Roots.Where(Directory.Exists).SelectMany(r => Directory.GetDirectories(r, "*", SearchOption.AllDirectories).Append(r));
+    static IEnumerable<string> Files() => Dirs().SelectMany(d => Try(() => Directory.GetFiles(d, "user.config")))
+        .Concat([Path.Combine(Home, ".mono", "mwf_config"), Path.Combine(Home, ".recently-used")]).Where(File.Exists).Distinct().ToList();
+    static IEnumerable<string> Dirs() => Roots.SelectMany(Walk).ToList();
+    // Other programs (a package restore, say) add and remove folders there meanwhile: one that goes is skipped.
+    static IEnumerable<string> Walk(string dir) => Try(() => Directory.GetDirectories(dir)).SelectMany(Walk).Prepend(dir).Where(Directory.Exists);
+    static string[] Try(Func<string[]> list)
+    {
+        try { return list(); }
+        catch (IOException) { return []; }
+    }
 
     protected UiTest()
     {
@@ -163,8 +170,8 @@ public abstract class UiTest : IDisposable
         foreach (var kv in files)
             File.WriteAllBytes(kv.Key, kv.Value);
         foreach (var d in Dirs().Where(d => !dirs.Contains(d)).OrderByDescending(d => d.Length))
-            if (!Directory.EnumerateFileSystemEntries(d).Any())
-                Directory.Delete(d);
+            if (Directory.Exists(d) && Try(() => Directory.GetFileSystemEntries(d)).Length == 0)
+                Try(() => { Directory.Delete(d); return []; });
         UI.S.Reload();
         // Mono's file dialogs keep their history in a config object written by its finalizer at exit.
         if (Type.GetType("System.Windows.Forms.MWFConfig, System.Windows.Forms")?.GetField("Instance", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public) is { } cfg)
