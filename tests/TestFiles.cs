@@ -10,10 +10,10 @@ namespace BinaryDOM.Tests;
 static class TF
 {
     public const string Head = "GartaliaBinaryDataDefinitionFileInfo { version 2; }\n";
-    static readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "BinaryDOM.Tests." + Guid.NewGuid().ToString("N"))).FullName;
+    public static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "BinaryDOM.Tests." + Guid.NewGuid().ToString("N"))).FullName;
     static TF()
     {
-        EventHandler clean = (s, e) => { try { Directory.Delete(dir, true); } catch { } };
+        EventHandler clean = (s, e) => { try { Directory.Delete(Dir, true); } catch { } };
         AppDomain.CurrentDomain.DomainUnload += clean;
         AppDomain.CurrentDomain.ProcessExit += clean;
     }
@@ -42,7 +42,7 @@ document Test {
     public static string File(string name, string text) => File(name, System.Text.Encoding.ASCII.GetBytes(text));
     public static string File(string name, byte[] data)
     {
-        var p = Path.Combine(dir, name);
+        var p = Path.Combine(Dir, name);
         System.IO.File.WriteAllBytes(p, data);
         return p;
     }

@@ -136,11 +136,12 @@ document DV { [pointer=Dir, helpstring=""block offset""] uint32 ptr; [alterview=
 
 /// <summary>
 /// Puts back, after each test, the settings file and the file dialogs' profile files as they were
-/// (deleting those it created), reloads the settings and starts with an empty log.
+/// (deleting those it created), reloads the settings and starts with an empty log, the file dialogs in the tests' folder.
 /// </summary>
 public abstract class UiTest : IDisposable
 {
     static readonly string Home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+    static readonly Type MWFConfig = Type.GetType("System.Windows.Forms.MWFConfig, System.Windows.Forms");
     static readonly string[] Roots = [Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Path.Combine(Home, ".mono")];
     readonly Dictionary<string, byte[]> files;
     readonly HashSet<string> dirs;
@@ -161,6 +162,8 @@ public abstract class UiTest : IDisposable
         files = Files().ToDictionary(f => f, File.ReadAllBytes);
         dirs = [.. Dirs()];
         ViewerUtil.ErrorLog.Clear();
+        // Mono's file dialogs open in the folder they used last; in one with images, their thumbnail thread deadlocks with an answer given at once.
+        MWFConfig?.GetMethod("SetValue").Invoke(null, ["FileDialog", "LastFolder", TF.Dir]);
     }
 
     public void Dispose()
@@ -174,7 +177,7 @@ public abstract class UiTest : IDisposable
                 Try(() => { Directory.Delete(d); return []; });
         UI.S.Reload();
         // Mono's file dialogs keep their history in a config object written by its finalizer at exit.
-        if (Type.GetType("System.Windows.Forms.MWFConfig, System.Windows.Forms")?.GetField("Instance", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public) is { } cfg)
+        if (MWFConfig?.GetField("Instance", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public) is { } cfg)
             GC.SuppressFinalize(cfg.GetValue(null));
     }
 }
