@@ -1,4 +1,5 @@
 using Gartalia.BinaryDOM;
+using Gartalia.DOMUtils;
 using Xunit;
 
 namespace BinaryDOM.Tests;
@@ -53,6 +54,32 @@ public class DocumentTests
         Assert.Equal("t: uint8,n: uint8", string.Join(",", doc[2].Dependencies?.Select(d => d.Description) ?? []));
     }
 
+    static readonly string Two = TF.Head + "[extension=\"two\"]\ndocument First { uint8 a; uint8 b; uint8[100] big; }\n[extension=\"two\"]\ndocument Second { uint8 x; uint8 y; uint8 z; }\n";
+
+    [Fact]
+    public void Reader_FailedAttempt_LeavesNoNodesOrErrors()
+    {
+        var schema = TF.Set(Two)[0];
+        Assert.Equal("x: uint8,y: uint8,z: uint8", string.Join(",", TF.Doc(Two, [1, 2, 3], "two").ChildNodes.Select(n => n.Description)));
+        var doc = new BinDocument { Schema = schema };
+        doc.ReadFrom(new MemoryStream([1, 2, 3]), null);
+        Assert.Equal(3, doc.Count);
+        // A reader whose parse threw starts the next parse clean.
+        var reader = new BinReader();
+        Assert.Throws<BinException>(() => reader.Parse(new BinDocument { Schema = schema }, new MemoryStream([1]), null));
+        Assert.True(reader.ParseStructure(TF.Doc().CreateStructure("Rec"), new MemoryStream([1, 10, 0]), null));
+    }
+
+    [Fact]
+    public void Clone_KeepsSchemaAndDependencyDetection()
+    {
+        var doc = TF.Doc();
+        doc.DetectDependencies = true;
+        var clone = (BinDocument)doc.Clone();
+        Assert.True(clone.DetectDependencies);
+        Assert.Equal("Rec", clone.CreateStructure("Rec").Description);
+    }
+
     static BinValue V(TypeCode t, long v, bool be = false)
     {
         var x = BinDocument.CreateValue(t, v);
@@ -81,6 +108,49 @@ public class DocumentTests
         var ms = new MemoryStream();
         doc.WriteTo(ms);
         Assert.Equal(TF.Data, ms.ToArray());
+    }
+
+    static List<string> Errors(BinSchema schema, BinDocument doc)
+    {
+        var errors = new List<string>();
+        new BinValidator(schema).Validate(doc, (s, e) => { if (e.Severity == SeverityType.Error) errors.Add(e.Exception.Message); });
+        return errors;
+    }
+
+    [Fact]
+    public void Validate_SecondDescription_EmptyAndLeftoverNodes()
+    {
+        var schema = TF.Set(Two)[0];
+        BinDocument Bytes(params byte[] b)
+        {
+            var doc = new BinDocument();
+            foreach (var x in b)
+                doc.AppendChild(V(TypeCode.Byte, x));
+            return doc;
+        }
+        Assert.Empty(Errors(schema, Bytes(7, 8, 9)));
+        Assert.Contains("Structure has more nodes than its description", Errors(schema, Bytes(7, 8, 9, 10)));
+        Assert.Contains("Structure is empty", Errors(schema, Bytes()));
+    }
+
+    [Fact]
+    public void Validate_Pointers()
+    {
+        // A pointed structure holding a pointer of its own.
+        var nested = TF.Head + "struct Blk { [pointer=Dir] uint8 q; uint8 b; }\ndirectory Dir { type Blk; }\n[extension=\"nst\"]\ndocument P { [pointer=Dir] uint8 p; [dataheap] uint8[*] heap; }\n";
+        Assert.Empty(Errors(TF.Set(nested)[0], TF.Doc(nested, [1, 3, 9, 1, 5], "nst")));
+        // A scalar directory type landing on an array.
+        var scalar = TF.Head + "directory Sc { type uint8; }\n[extension=\"sca\"]\ndocument Q { [pointer=Sc] uint8 p; uint8[2] arr; }\n";
+        Assert.Contains("Type of node does not correspond schema", Errors(TF.Set(scalar)[0], TF.Doc(scalar, [1, 7, 8], "sca")));
+        // p1 points inside w; p2's structure skips its optional item, which must not drop p1's error.
+        var two = TF.Head + "struct Opt { uint8 t; AcceptRule t == 0; }\nstruct Blk { Opt o optional; uint8 b; }\ndirectory Dir { type Blk; }\n[extension=\"pp\"]\ndocument P { [pointer=Dir] uint8 p1; [pointer=Dir] uint8 p2; uint16 w; [dataheap] uint8[*] heap; }\n";
+        var schema = TF.Set(two)[0];
+        var bad = TF.Doc(two, [3, 4, 0x11, 0x22, 5], "pp");
+        Assert.Contains("Pointer points to a wrong location", Errors(schema, bad));
+        // A validator whose run threw validates the next document on its own pointers.
+        var validator = new BinValidator(schema);
+        Assert.Throws<BinException>(() => validator.Validate(bad, null));
+        Assert.True(validator.Validate(TF.Doc(two, [4, 4, 0x11, 0x22, 5], "pp"), null));
     }
 
     [Fact]

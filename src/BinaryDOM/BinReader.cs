@@ -79,7 +79,11 @@ namespace Gartalia.BinaryDOM
                 for (int i = errors.Count - 1; i >= 0; --i)
                 {
                     if (errors[i].Severity == SeverityType.Error)
-                        throw errors[i].Exception;
+                    {
+                        BinException exception = errors[i].Exception;
+                        CancelErrors();
+                        throw exception;
+                    }
                 }
             }
             CancelErrors();
@@ -132,8 +136,11 @@ namespace Gartalia.BinaryDOM
             bool state = false;
             foreach(var docType in schema.Documents)
             {
+                // Once a description fits, the errors of those tried before it are dropped.
+                int failed = errors.Count;
                 if (FillRootType(doc, docType))
                 {
+                    errors.RemoveRange(0, failed);
                     state = true;
                     break;
                 }
@@ -151,8 +158,8 @@ namespace Gartalia.BinaryDOM
             buffer = null;
             CurObj = null;
             CurItem = null;
-            ThrowErrors();
             pointers.Clear();
+            ThrowErrors();
             Handler = null;
             return state;
         }
@@ -186,8 +193,8 @@ namespace Gartalia.BinaryDOM
             buffer = null;
             CurObj = null;
             CurItem = null;
-            ThrowErrors();
             pointers.Clear();
+            ThrowErrors();
             Handler = null;
             return retval;
         }
@@ -250,6 +257,7 @@ namespace Gartalia.BinaryDOM
             else
             {
                 buffer.Reject(RootObj);
+                RootObj.RemoveAll();
             }
             DebugInfo(CurObj, "Left document - " + retval.ToString());
             return retval;

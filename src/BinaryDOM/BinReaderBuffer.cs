@@ -111,7 +111,7 @@ namespace Gartalia.BinaryDOM
                 {
                     var.ReadFrom(variant_bstr);
                 }
-                catch(Exception)
+                catch(EndOfStreamException)
                 {
                     EOF = true;
                     return false;

@@ -86,7 +86,10 @@ namespace Gartalia.BinaryDOM {
 			doc.Position = 0;
 			bool ok = false;
 			foreach( BinSchemaDocument etr in schema.Documents ) {
+				// Once a description fits, the errors of those tried before it are dropped.
+				int failed = errors.Count;
 				if( ValidateType( new( etr ), doc ) ) {
+					errors.RemoveRange( 0, failed );
 					ok = true;
 					break;
 				}
@@ -98,11 +101,10 @@ namespace Gartalia.BinaryDOM {
 			query = null;
 			CurObj = null;
 			CurItem = null;
-			// ThrowErrors may throw when there is no handler. In that case the pointers and
-			// handler below are not cleared here; the next Validate call resets handler and errors
-			// but not pointers.
-			ok = !ThrowErrors( );
+			// ThrowErrors may throw when there is no handler, so the pointers are cleared first. The
+			// next Validate call resets handler and errors.
 			pointers.Clear( );
+			ok = !ThrowErrors( );
 			handler = null;
 			return ok;
 		}
@@ -122,9 +124,9 @@ namespace Gartalia.BinaryDOM {
 			query = null;
 			CurObj = null;
 			CurItem = null;
+			pointers.Clear( );
 			bool ok = !ThrowErrors( );
 			handler = null;
-			pointers.Clear( );
 			return ok;
 		}
 		public bool ValidateStructure( BinStruct str, BinEventHandler han ) {
@@ -146,22 +148,26 @@ namespace Gartalia.BinaryDOM {
 			query = null;
 			CurObj = null;
 			CurItem = null;
+			pointers.Clear( );
 			bool ok = !ThrowErrors( );
 			handler = null;
-			pointers.Clear( );
 			return ok;
 		}
 
 		/// <summary>
 		/// Runs a type check as a fresh top-level check. No enclosing CurItem means the parent's
-		/// restrictions are not applied, and the caller's context comes back afterwards.
+		/// restrictions are not applied, and the caller's context comes back afterwards. The
+		/// findings collected before are set aside, so a CancelErrors inside cannot drop them.
 		/// </summary>
 		bool ValidateStructure( BinSchemaType typ, BinNode str ) {
 			BinStruct oldObj = CurObj;
 			BinSchemaItem oldItem = CurItem;
+			List<BinEventArgs> oldErrors = new( errors );
+			CancelErrors( );
 			CurObj = null;
 			CurItem = null;
 			bool rc = ValidateType( typ, str );
+			errors.InsertRange( 0, oldErrors );
 			CurObj = oldObj;
 			CurItem = oldItem;
 			return rc;
@@ -194,9 +200,8 @@ namespace Gartalia.BinaryDOM {
 				BinSchemaStruct schstr = typ.Structure;
 				CurObj = (BinStruct)structure;
 				if( CurObj.Count == 0 ) {
-					// CurItem is null on the top-level call. An empty top-level structure would
-					// dereference it here.
-					if( CurItem.AllowEmpty )
+					// CurItem is null on the top-level call, where an empty structure is an error.
+					if( CurItem != null && CurItem.AllowEmpty )
 						Warning( "Structure is empty" );
 					else {
 						Error( "Structure is empty" );
@@ -225,8 +230,13 @@ namespace Gartalia.BinaryDOM {
 					}
 				}
 				// The accept rule and the completeness check run only when every child was
-				// consumed. Leftover children skip both checks.
-				if( node == null ) {
+				// consumed. Leftover children are an error of their own.
+				if( node != null ) {
+					if( ok )
+						Error( "Structure has more nodes than its description" );
+					ok = false;
+				}
+				else {
 					if( schstr.rule != null && !query.QueryToBool( CurObj, new( schstr.rule ) ) ) {
 						Error( "Accept rule failed" );
 						ok = false;
@@ -327,12 +337,8 @@ namespace Gartalia.BinaryDOM {
 						fOk = ValidateArrayEnums( ref binNode, size );
 					else if( CurItem.Types[ 0 ].TypeCode == BinTypeCode.ITEM_STRUCT )
 						fOk = ValidateArrayUserType( ref binNode, size );
-					else if( CurItem.restrictions != null ) {
-						// The restricted path does not move binNode itself, so advance moves it
-						// one sibling on success.
-						fOk = ValidateArrayHardTypeRestricted( binNode, CurItem.Types[ 0 ], size, new( CurItem.restrictions ) );
-						advance = true;
-					}
+					else if( CurItem.restrictions != null )
+						fOk = ValidateArrayHardTypeRestricted( ref binNode, CurItem.Types[ 0 ], size, new( CurItem.restrictions ) );
 					else
 						fOk = ValidateArrayHardType( ref binNode, CurItem.Types[ 0 ], size );
 				}
@@ -445,7 +451,8 @@ namespace Gartalia.BinaryDOM {
 		bool ValidatePointers( BinDocument root ) {
 			query.DetectDependencies = false;
 			bool ok = true;
-			foreach( BinValue ptr in pointers ) {
+			// Pointers that the structure checks below collect are not resolved in this pass.
+			foreach( BinValue ptr in pointers.ToArray( ) ) {
 				BinSchemaDirectoryElement bsd = root.Schema.FindDirectory( ptr.SchemaInfo.SchemaItem.GetAnnotationValue( "pointer" ) );
 				if( bsd == null ) {
 					Error( ptr, "Cannot find directory element" );
@@ -478,11 +485,16 @@ namespace Gartalia.BinaryDOM {
 								break;
 					if( node != null )
 						binNode = node;
-					ok = ValidateStructure( bsd.Type, binNode );
+					ok &= ValidateStructure( bsd.Type, binNode );
 				}
 				else {
 					BinSchemaInfo bsfInfo = new( null, bsd.Type, false );
 					binNode.SchemaInfo = bsfInfo;
+					if( binNode.NodeType != ( bsd.rep == null ? BinNodeType.VALUE : BinNodeType.VALUEARRAY ) ) {
+						Error( binNode, "Type of node does not correspond schema" );
+						ok = false;
+						continue;
+					}
 					if( bsd.rep == null ) {
 						BinValue binValue = (BinValue)binNode;
 						if( binValue.VarType != BinSchemaUtils.BinTypeCode2TypeCode( bsd.Type.TypeCode ) ) {
@@ -513,9 +525,9 @@ namespace Gartalia.BinaryDOM {
 							Error( binNode, "Array node has wrong byte order" );
 							ok = false;
 						}
-						if( ok )
-							bsfInfo.Validity = true;
 					}
+					if( ok )
+						bsfInfo.Validity = true;
 				}
 			}
 			query.DetectDependencies = DetectDependencies;
@@ -574,7 +586,7 @@ namespace Gartalia.BinaryDOM {
 			}
 			return ok;
 		}
-		bool ValidateArrayHardTypeRestricted( BinNode binNode, BinSchemaType typ, long ArraySize, BinPathExpression bpe ) {
+		bool ValidateArrayHardTypeRestricted( ref BinNode binNode, BinSchemaType typ, long ArraySize, BinPathExpression bpe ) {
 			if( CurItem.AnnotationValueExists( "dataheap" ) )
 				return ValidateDataheap( ref binNode, ArraySize );
 			//hard type
@@ -652,8 +664,10 @@ namespace Gartalia.BinaryDOM {
 				else
 					CurObj.ChildNodes.AddAfter( node, binValueArray );
 			}
-			if( ok )
+			if( ok ) {
 				bsfInfo.Validity = true;
+				binNode = binNode.NextSibling;
+			}
 			return ok;
 		}
 
