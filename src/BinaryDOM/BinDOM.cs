@@ -229,8 +229,7 @@ namespace Gartalia.BinaryDOM
     };
 
     /// <summary>
-    /// The table lists more than one name for some kinds: "bitnot" and "not" both give FN_NOT. An
-    /// arguments count of -1 marks a variable argument count and 0 marks a constant with no
+    /// An arguments count of -1 marks a variable argument count and 0 marks a constant with no
     /// arguments.
     /// </summary>
     public static BinDomFunction[] Functions =
@@ -262,7 +261,7 @@ namespace Gartalia.BinaryDOM
       new BinDomFunction("false",FuncType.FN_FALSE,0,FuncOptimizable.OPT_NONE),
       new BinDomFunction("true",FuncType.FN_TRUE,0,FuncOptimizable.OPT_NONE),
       new BinDomFunction("not",FuncType.FN_NOT,1,FuncOptimizable.OPT_NONE),
-      new BinDomFunction("bitnot",FuncType.FN_NOT,1,FuncOptimizable.OPT_NONE),
+      new BinDomFunction("bitnot",FuncType.FN_BITNOT,1,FuncOptimizable.OPT_NONE),
       new BinDomFunction("uminus",FuncType.FN_UMINUS,1,FuncOptimizable.OPT_NONE),
       new BinDomFunction("last",FuncType.FN_LAST,0,FuncOptimizable.OPT_NONE),
       new BinDomFunction("position",FuncType.FN_POSITION,-1,FuncOptimizable.OPT_NONE),

@@ -15,6 +15,8 @@ namespace Gartalia.BinaryDOM
 
 		public BinDocument(BinDocument other) : base(other)
         {
+            Schema = other.Schema;
+            DetectDependencies = other.DetectDependencies;
         }
 		
         public override BinNodeType NodeType

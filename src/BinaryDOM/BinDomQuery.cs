@@ -876,9 +876,9 @@ namespace Gartalia.BinaryDOM
         case ExprElType.EXPR_PATH:
           return ConvertToVariant(FindByPath((ExprElPath)expr), out created);
         default:
-          created = true;
-          // Function results are treated as fresh. This holds for variant functions that construct
-          // a new Variant, but FnLookup and FnOpLAnd/LOr can return an existing object.
+          // A function result may be an existing object (FnLookup's dictionary entry, or the node
+          // value or constant that FnOpLAnd/LOr or a node function returns), so it is not fresh.
+          created = false;
           return CallFunctionVariant((ExprElFunc)expr);
       }
     }

@@ -41,7 +41,7 @@ namespace Gartalia.BinaryDOM
 		{
 			// The folder is stored in normalized form so that a file name can be appended to it
 			// directly.
-			if(!string.IsNullOrEmpty(fld) && !includes.Contains(fld))
+			if(!string.IsNullOrEmpty(fld) && !includes.Contains(FileManager.NormalizeFolder(fld)))
 				includes.Add(FileManager.NormalizeFolder(fld));
 		}
 		/// <summary>
@@ -175,7 +175,7 @@ namespace Gartalia.BinaryDOM
 				// (200..210) land here.
 				if (code < 1 || code > RWORD_END)
 					Panic(str);
-				switch ((BinSchemaRWord)code)
+				else switch ((BinSchemaRWord)code)
 				{
 					case BinSchemaRWord.RW_DOCUMENT:
 						ParseDocument();
@@ -197,9 +197,15 @@ namespace Gartalia.BinaryDOM
 							// marks its structs private and stops its header from overwriting the
 							// top-level Credits, Comments, License and Version.
 							file_level++;
-							IntParse(str_incl);
-							file_level--;
-							str_incl.Dispose();
+							try
+							{
+								IntParse(str_incl);
+							}
+							finally
+							{
+								file_level--;
+								str_incl.Dispose();
+							}
 						}
 						else 
 							Panic("Cannot include file", str);

@@ -252,11 +252,11 @@ namespace Gartalia.BinaryDOM
                         TempStream stream = new();
                         // The converter writes into a temporary stream that is rewound before
                         // being read as the new source.
-                        conversion_plugin.Convert(source, stream);
+                        // The original source is disposed once converted, also when the converter
+                        // throws, and before throwing when no converter loads.
+                        using (source)
+                            conversion_plugin.Convert(source, stream);
                         stream.Seek(0, SeekOrigin.Begin);
-                        // The original source is disposed once converted, and also before throwing
-                        // when no converter loads, so no stream is left open.
-                        source.Dispose();
                         source = stream;
                     }
                     else
@@ -267,8 +267,8 @@ namespace Gartalia.BinaryDOM
                 }
                 // build new node
                 BinNode av = BinDocument.CreateNode(view.Type, view.rep, this);
-                av.ReadFrom(source, handler);
-                source.Dispose();
+                using (source)
+                    av.ReadFrom(source, handler);
                 this.alterview = av;
                 this.alterview_name = name;
                 return av;
@@ -295,9 +295,9 @@ namespace Gartalia.BinaryDOM
                         {
                             // invoke plugin (pass stream) to convert and serialize
                             TempStream stream = new();
-                            conversion_plugin.ConvertBack(source, stream);
+                            using (source)
+                                conversion_plugin.ConvertBack(source, stream);
                             stream.Seek(0, SeekOrigin.Begin);
-                            source.Dispose();
                             source = stream;
                         }
                         else
@@ -307,17 +307,19 @@ namespace Gartalia.BinaryDOM
                         }
                     }
                     // post-processing
-                    if (view.rule is not null)
+                    using (source)
                     {
-                        BinDomQuery query = new();
-                        BinNode node = query.Query(this, new BinPathExpression(view.rule));
-                        node.ReadFrom(source, handler);
+                        if (view.rule is not null)
+                        {
+                            BinDomQuery query = new();
+                            BinNode node = query.Query(this, new BinPathExpression(view.rule));
+                            node.ReadFrom(source, handler);
+                        }
+                        else
+                        {
+                            this.ReadFrom(source, handler);
+                        }
                     }
-                    else
-                    {
-                        this.ReadFrom(source, handler);
-                    }
-                    source.Dispose();
 
                     // The edited view becomes the cached view, so a later Get with the same name
                     // returns it without reconverting.

@@ -302,7 +302,7 @@ namespace Gartalia.DOMUtils
 				else
 					Panic(text);
 			}
-			else if (lx == 0)
+			else if (lx != -1)
 			{
 				tokenizer.PushLexema(lx, text);
 				CompileOperand();
