@@ -96,7 +96,7 @@ namespace Gartalia.DataViewer
 			// 
 			// helpProvider
 			// 
-			this.helpProvider.HelpNamespace = "E:\\Gartalia\\_dataman\\12_18_10\\_src\\DataViewer\\bin\\Debug\\help\\BinPath.htm";
+			this.helpProvider.HelpNamespace = System.IO.Path.Combine(ViewerUtil.HelpPath, "BinPath.htm");
 			// 
 			// groupBox1
 			// 
