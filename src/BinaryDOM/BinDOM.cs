@@ -1,7 +1,6 @@
 using System;
 using Gartalia.DOMUtils;
 using Gartalia.Collections;
-using static Gartalia.BinaryDOM.CONST;
 
 namespace Gartalia.BinaryDOM
 {

@@ -100,7 +100,4 @@ namespace Gartalia.BinaryDOM {
 			func = f;
 		}
 	}
-
-	internal static class CONST {
-	}
 }

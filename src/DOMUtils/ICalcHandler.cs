@@ -1,6 +1,5 @@
 using Gartalia.BinaryDOM;
 using System;
-using System.Windows.Forms;
 
 namespace Gartalia.DOMUtils
 {
