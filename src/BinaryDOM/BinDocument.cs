@@ -104,10 +104,8 @@ namespace Gartalia.BinaryDOM
             }
 
 
-            BinStruct s = new BinStruct()
+            return new BinStruct()
             { SchemaInfo = new BinSchemaInfo(null, new BinSchemaType(str), false) };
-            
-            return s;
         }
 
         /// <summary>

@@ -406,7 +406,6 @@ namespace Gartalia.BinaryDOM
     private static Variant ConvertToVariant(BinNode obj)
     {
       // storage object indicator is ignored
-      bool _;
       // The discard is acceptable only because no caller of this overload mutates the result. The
       // returned Variant may be the node's own value object.
       return ConvertToVariant(obj, out _);
@@ -898,7 +897,7 @@ namespace Gartalia.BinaryDOM
 
       // check whether dependencies detection is enabled or not
       // disable dependencies detection inside
-      bool ddepenenc = DetectDependencies;
+      bool detect_deps = DetectDependencies;
       DetectDependencies = false;
 
       foreach(RefEl el in refs)
@@ -907,7 +906,7 @@ namespace Gartalia.BinaryDOM
         result = references[(int)el.type](result, el);
 
         // check whether to check dependency
-        if(ddepenenc && result.NodeType == BinNodeType.VALUEARRAY)
+        if(detect_deps && result.NodeType == BinNodeType.VALUEARRAY)
         {
           // initial node doesn't have dependencies inited yet
           if(initial_node.Dependencies == null)
@@ -923,7 +922,7 @@ namespace Gartalia.BinaryDOM
       }
 
       // restore dependencies detection
-      DetectDependencies = ddepenenc;
+      DetectDependencies = detect_deps;
 
       // check if dependencies detection is on
       if(DetectDependencies)
@@ -1894,8 +1893,7 @@ namespace Gartalia.BinaryDOM
     {
       // Any value is cast to string through the Variant conversion. A path result with several
       // nodes gives its count as text.
-      Variant val = CalculateToVariant(parameter, out _);
-      return (string)val;
+      return (string)CalculateToVariant(parameter, out _);
     }
 
     /// <summary>
@@ -1908,21 +1906,21 @@ namespace Gartalia.BinaryDOM
       Variant result;
 
       // calculate or get initial value
-      BinNode convers = parameters.Count > 0 ? Calculate(parameters[0]) : context_node;
+      BinNode source = parameters.Count > 0 ? Calculate(parameters[0]) : context_node;
 
       // check node type
-      if(IsStringableObject(convers))
+      if(IsStringableObject(source))
       {
-        result = ConvertToVariant(convers);
+        result = ConvertToVariant(source);
       }
       else
       {
-        switch(convers.NodeType)
+        switch(source.NodeType)
         {
           case BinNodeType.COLLECTION:
             {
               // cast node
-              BinNodeCollection coll = (BinNodeCollection)convers;
+              BinNodeCollection coll = (BinNodeCollection)source;
 
               // check whether all contents of collection are values
               bool only_values = true;
@@ -1969,7 +1967,7 @@ namespace Gartalia.BinaryDOM
               StringBuilder sb = new StringBuilder();
 
               // cast node
-              BinValueArray arr = (BinValueArray)convers;
+              BinValueArray arr = (BinValueArray)source;
 
               // Any value array is turned into text here, whatever its item type, since character
               // arrays were already handled above. Each item is narrowed to a 16-bit code unit.
@@ -2000,7 +1998,7 @@ namespace Gartalia.BinaryDOM
 
         // Other nodes are formatted in the given radix, defaulting to 10. Structs and non-scalar
         // collections format their count.
-        result = ConvertToVariant(convers, out bool created);
+        result = ConvertToVariant(source, out bool created);
 
         if(created)
           result.Assign(result.ToString(radix));
@@ -2065,7 +2063,7 @@ namespace Gartalia.BinaryDOM
       Variant arg0 = CalculateToTypedVariant(parameters[0], TypeCode.Double);
       Variant arg1 = CalculateToTypedVariant(parameters[1], TypeCode.Double);
 
-      // caluclate value
+      // calculate value
       double val = Math.Pow((double)arg0, (double)arg1);
 
       // create result
@@ -2365,8 +2363,7 @@ namespace Gartalia.BinaryDOM
     {
       // Unsigned conversion keeps the operand's width. For example, u8(5) gives 250, while a plain
       // signed 5 is widened to UInt64 first.
-      Variant restype = CalculateToUIntegerVariant(parameters[0]);
-      Variant result = new Variant(restype);
+      Variant result = new Variant(CalculateToUIntegerVariant(parameters[0]));
 
       result.Assign(~result);
 
@@ -2381,8 +2378,7 @@ namespace Gartalia.BinaryDOM
     private Variant FnUminus(List<ExprEl> parameters)
     {
       // Floating-point operands are truncated to Int64 before negation.
-      Variant restype = CalculateToIntegerVariant(parameters[0]);
-      Variant result = new Variant(restype);
+      Variant result = new Variant(CalculateToIntegerVariant(parameters[0]));
 
       result.Assign(-result);
 
@@ -2462,8 +2458,7 @@ namespace Gartalia.BinaryDOM
         else
         {
           // convert stack to array
-          long[] indexes = this.indexes.ToArray();
-          result.Assign(indexes[(int)level - 1]);
+          result.Assign(indexes.ToArray()[(int)level - 1]);
         }
       }
       else
@@ -2603,8 +2598,7 @@ namespace Gartalia.BinaryDOM
         else
         {
           // get integer representation of both operands
-          Variant calc_val = ConvertToUIntegerVariant(lft_op) & ConvertToUIntegerVariant(rht_op);
-          lft_op = new BinValueCalculated(calc_val);
+          lft_op = new BinValueCalculated(ConvertToUIntegerVariant(lft_op) & ConvertToUIntegerVariant(rht_op));
 
           // reset collections only flag
           col_only = false;
@@ -2642,8 +2636,7 @@ namespace Gartalia.BinaryDOM
         else
         {
           // get integer representation of both operands
-          Variant calc_val = ConvertToUIntegerVariant(lft_op) | ConvertToUIntegerVariant(rht_op);
-          lft_op = new BinValueCalculated(calc_val);
+          lft_op = new BinValueCalculated(ConvertToUIntegerVariant(lft_op) | ConvertToUIntegerVariant(rht_op));
 
           // reset collections only flag
           col_only = false;

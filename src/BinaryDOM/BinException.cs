@@ -20,10 +20,10 @@ namespace Gartalia.BinaryDOM
             SourceNode = o;
             Position = -1;
         }
-        public BinException(BinNode o, string message, long ln) : base(message)
+        public BinException(BinNode o, string message, long position) : base(message)
         {
             SourceNode = o;
-            Position = ln;
+            Position = position;
         }
         public BinException(BinNode o, string message, Exception e) : base(message, e)
         {

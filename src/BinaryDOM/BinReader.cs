@@ -11,7 +11,7 @@ namespace Gartalia.BinaryDOM
     public class BinReader
 #endif
     {
-        #region Constaructor
+        #region Constructor
 
         public BinReader()
         {
@@ -722,7 +722,7 @@ namespace Gartalia.BinaryDOM
                 var si = new BinSchemaInfo(CurItem, st, true);
                 var.SchemaInfo = si;
                 var.Position = buffer.Position;
-                var lr = CurObj.ChildNodes.Last;
+                var last = CurObj.ChildNodes.Last;
                 query.StartIndex();
                 query.DetectDependencies = false;
                 long index;
@@ -780,7 +780,7 @@ namespace Gartalia.BinaryDOM
                         retval = false;
                     }
                 }
-                t = lr == null ? CurObj.ChildNodes.First : lr.Next;
+                t = last == null ? CurObj.ChildNodes.First : last.Next;
                 if (retval)
                 {
                     if (index > 0)
@@ -924,20 +924,20 @@ namespace Gartalia.BinaryDOM
             query.DetectDependencies = false;
             for (int i = 0; i < pointers.Count; ++i)
             {
-                var  N = pointers[i];
-                var sd = root.Schema.FindDirectory(N.SchemaInfo.SchemaItem.GetAnnotationValue("pointer"));
+                var  ptr = pointers[i];
+                var sd = root.Schema.FindDirectory(ptr.SchemaInfo.SchemaItem.GetAnnotationValue("pointer"));
                 if (sd != null)
                 {
-                    if ( sd.rule == null || query.QueryToBool(N, new BinPathExpression(sd.rule)))
+                    if ( sd.rule == null || query.QueryToBool(ptr, new BinPathExpression(sd.rule)))
                     {
                         long pos = 0;
                         if (sd.pointer != null)
                         {
-                            pos = query.QueryToNumber( N,new BinPathExpression(sd.pointer));
+                            pos = query.QueryToNumber( ptr,new BinPathExpression(sd.pointer));
                         }
                         else
                         {
-                            pos = (long)N.Value;
+                            pos = (long)ptr.Value;
                         }
                         var Node = root.FindNodeByPosition(pos);
                         for (; Node != null; Node = Node.ParentNode)
@@ -979,7 +979,7 @@ namespace Gartalia.BinaryDOM
                                     }
                                 }
 
-                                BinNode Extracted = BinDocument.CreateNode(sd.Type, sd.rep, N);
+                                BinNode Extracted = BinDocument.CreateNode(sd.Type, sd.rep, ptr);
                                 if (Extracted.NodeType == BinNodeType.STRUCT)
                                 {
                                     ParseStructure((BinStruct)Extracted, s);
@@ -1024,13 +1024,13 @@ namespace Gartalia.BinaryDOM
                         }
                         else
                         {
-                            Error(N, "Pointer points to a wrong location");
+                            Error(ptr, "Pointer points to a wrong location");
                         }
                     }
                 }
                 else
                 {
-                    Error(N, "Cannot find directory element");
+                    Error(ptr, "Cannot find directory element");
                 }
             }
             query.DetectDependencies = DetectDependencies;

@@ -24,8 +24,7 @@ namespace Gartalia.BinaryDOM {
 				if (val[0] == '"') {
 					if (iLen >= 2 && val[iLen - 1] == '"') {
 						tVal = new Variant(TypeCode.String);
-						string tmpVal = val.Substring(1, iLen - 2);
-						tVal.Assign(tmpVal);
+						tVal.Assign(val.Substring(1, iLen - 2));
 					}
 				} else {
 					tVal = new Variant();
@@ -82,7 +81,7 @@ namespace Gartalia.BinaryDOM {
 					buff.AppendFormat(",{0}", Environment.NewLine);
 				}
 
-				buff.AppendFormat("{0}={1}", key.StringValue, ((Variant)items[key]).StringValue);
+				buff.AppendFormat("{0}={1}", key.StringValue, items[key].StringValue);
 
 				i++;
 			}

@@ -173,7 +173,7 @@ namespace Gartalia.BinaryDOM
 				// Top-level statements must begin with a reserved word. Reserved words are coded
 				// RWORD_BEGIN..RWORD_END (1..26), so type names (100..117) and punctuation
 				// (200..210) land here.
-				if (code < 1 || code > RWORD_END)
+				if (code < RWORD_BEGIN || code > RWORD_END)
 					Panic(str);
 				else switch ((BinSchemaRWord)code)
 				{
@@ -607,8 +607,7 @@ namespace Gartalia.BinaryDOM
 			{
 				while (true)
 				{
-					BinSchemaType type = ParseSchemaType();
-					curitem.Types.Add(type);
+					curitem.Types.Add(ParseSchemaType());
 					code = NextLexemaChecked(out str);
 					if (code == (int)BinSchemaPunct.RP_CLOSE_BRACE)
 						break;
@@ -625,8 +624,7 @@ namespace Gartalia.BinaryDOM
 			{
 				// The token belongs to the type, so it is pushed back for ParseSchemaType to read.
 				tokenizer.PushLexema(code, str);
-				BinSchemaType type = ParseSchemaType();
-				curitem.Types.Add(type);
+				curitem.Types.Add(ParseSchemaType());
 			}
 			
 			code = NextLexemaChecked(out str); // Item name or array
@@ -959,7 +957,7 @@ namespace Gartalia.BinaryDOM
 		{
 			StringBuilder sb = new StringBuilder();
 			int code = tokenizer.Read();
-			while ((ushort)code != end)
+			while (code != end)
 			{
 				if (code == -1)
 				{
@@ -967,7 +965,7 @@ namespace Gartalia.BinaryDOM
 					break;
 				}
 				sb.Append((char)code);
-				if ((ushort)code == '\'' || (ushort)code == '"')
+				if (code == '\'' || code == '"')
 				{
 					sb.Append(tokenizer.NextStringNotConverted((char)code));	// Read up to closing quote
 					sb.Append((char)code);	// Add closing quote
@@ -994,17 +992,17 @@ namespace Gartalia.BinaryDOM
 					Panic();
 					break;
 				}
-				if ((ushort)code == ']')
+				if (code == ']')
 				{
 					if(--BrackCount == 0)
 						break;
 				}
-				else if ((ushort)code == '[')
+				else if (code == '[')
 					BrackCount++;
 				sb.Append((char)code);
 				// A bracket inside quotes is copied as text and not counted, so ']' inside a
 				// string does not end the dimension.
-				if ((ushort)code == '\'' || (ushort)code == '"')
+				if (code == '\'' || code == '"')
 				{
 					sb.Append(tokenizer.NextStringNotConverted((char)code));	// Read up to closing quote
 					sb.Append((char)code);	// Add closing quote
@@ -1126,7 +1124,7 @@ namespace Gartalia.BinaryDOM
 	}
 	
 	/// <summary>
-	/// A container for validation infromation.
+	/// A container for validation information.
 	/// </summary>
 	public class BinSchemaValidationEntry : List<BinValidationEventArgs>
 	{
@@ -1145,7 +1143,7 @@ namespace Gartalia.BinaryDOM
 	}
 
 	/// <summary>
-	/// A container for document validation infromation.
+	/// A container for document validation information.
 	/// </summary>
 	public class BinDocumentValidationEntry : List<BinEventArgs>
 	{

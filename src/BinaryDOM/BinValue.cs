@@ -14,14 +14,14 @@ namespace Gartalia.BinaryDOM
         /// <summary>
         /// Storage for the value
         /// </summary>
-        protected Variant node;
+        protected Variant variant;
 
         /// <summary>
         /// Creates void BinValue
         /// </summary>
         public BinValue()
         {
-            node = new Variant();
+            variant = new Variant();
         }
         /// <summary>
         /// Creates BinValue of specified type initialized with default value
@@ -29,7 +29,7 @@ namespace Gartalia.BinaryDOM
         /// <param name="typ"></param>
         public BinValue(TypeCode typ)
         {
-            node = new Variant(typ);
+            variant = new Variant(typ);
         }
         /// <summary>
         /// Creates BinValue using specified Variant
@@ -37,7 +37,7 @@ namespace Gartalia.BinaryDOM
         /// <param name="var"></param>
         public BinValue(Variant var)
         {
-            node = new Variant(var);
+            variant = new Variant(var);
         }
         /// <summary>
         /// Creates BinValue as reference or copy depending on copy field
@@ -48,11 +48,11 @@ namespace Gartalia.BinaryDOM
         {
             if (copy)
             {
-                node = new Variant(var);
+                variant = new Variant(var);
             }
             else
             {
-                node = var;
+                variant = var;
             }
         }
         /// <summary>
@@ -61,7 +61,7 @@ namespace Gartalia.BinaryDOM
         /// <param name="other"></param>
         public BinValue(BinValue other) : base(other)
         {
-            node = new Variant(other.node);
+            variant = new Variant(other.variant);
         }
 
         public override bool HasChildNodes
@@ -130,12 +130,12 @@ namespace Gartalia.BinaryDOM
         {
             get
             {
-                return node;
+                return variant;
             }
         }
         public TypeCode VarType
         {
-            get { return node.VarType; }
+            get { return variant.VarType; }
         }
         public override object Clone()
         {
@@ -148,14 +148,14 @@ namespace Gartalia.BinaryDOM
 
         public override long Size
         {
-            get { return node.TypeSize; }
+            get { return variant.TypeSize; }
         }
 
         public override long Capacity
         {
             get
             {
-                return node.TypeSize;
+                return variant.TypeSize;
             }
         }
 
@@ -168,11 +168,11 @@ namespace Gartalia.BinaryDOM
         {
             get
             {
-                return node.BigEndian;
+                return variant.BigEndian;
             }
             set
             {
-                node.BigEndian = value;
+                variant.BigEndian = value;
             }
         }
         public override BinStorage InnerBin
@@ -180,12 +180,12 @@ namespace Gartalia.BinaryDOM
             get
             {
                 BinStorage bin = new BinStorage();
-                bin.AddRange(node.GetValueArray());
+                bin.AddRange(variant.GetValueArray());
                 return bin;
             }
             set
             {
-                node.SetValueArray(value.GetRange(0, node.TypeSize));
+                variant.SetValueArray(value.GetRange(0, variant.TypeSize));
                 ContentChanged();
             }
         }
@@ -193,7 +193,7 @@ namespace Gartalia.BinaryDOM
         {
             get
             {
-                return new MemoryStream(node.GetValueArray(), false);
+                return new MemoryStream(variant.GetValueArray(), false);
             }
         }        
 
@@ -209,13 +209,13 @@ namespace Gartalia.BinaryDOM
 
         public override void WriteTo(Stream str)
         {
-            node.WriteTo(str);
+            variant.WriteTo(str);
         }
         public override void ReadFrom(Stream str, BinEventHandler handler)
         {
             try
             {
-                node.ReadFrom(str);
+                variant.ReadFrom(str);
             }
             catch (Exception)
             {
@@ -227,7 +227,7 @@ namespace Gartalia.BinaryDOM
         }
         public override string ToString()
         {
-            StringBuilder sb = new StringBuilder(node.ToString());
+            StringBuilder sb = new StringBuilder(variant.ToString());
             sb.Append(';');
             sb.Append(DumpDependencies());
             sb.Append(Environment.NewLine);
@@ -252,12 +252,12 @@ namespace Gartalia.BinaryDOM
                     }
                     else
                     {
-                        desc = desc + this.node.TypeName;
+                        desc = desc + this.variant.TypeName;
                     }
                 }
                 else
                 {
-                    desc = this.node.TypeName;
+                    desc = this.variant.TypeName;
                 }
                 return desc;
             }

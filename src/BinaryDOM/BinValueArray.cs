@@ -12,7 +12,7 @@ namespace Gartalia.BinaryDOM
         /// <summary>
         /// Type of the elements in the value array
         /// </summary>
-        readonly Variant node;
+        readonly Variant variant;
 
         /// <summary>
         /// Data storage area
@@ -41,7 +41,7 @@ namespace Gartalia.BinaryDOM
         /// </summary>
         public BinValueArray()
         {
-            node = new Variant(TypeCode.Byte);            
+            variant = new Variant(TypeCode.Byte);            
             storage = new BinStorage();
             Limit = long.MaxValue;
             actual_size = 0;
@@ -54,7 +54,7 @@ namespace Gartalia.BinaryDOM
         /// <param name="dsize"></param>
         public BinValueArray(TypeCode typ, long dsize)
         {
-            node = new Variant(typ);
+            variant = new Variant(typ);
             actual_size = 0;
             Limit = dsize;
             if (Limit != long.MaxValue)
@@ -75,7 +75,7 @@ namespace Gartalia.BinaryDOM
         /// <param name="dsize"></param>
         public BinValueArray(TypeCode typ, Stream str, long position, long dsize)
         {
-            node = new Variant(typ);
+            variant = new Variant(typ);
             Limit = dsize;
             if (Limit != long.MaxValue)
             {
@@ -103,7 +103,7 @@ namespace Gartalia.BinaryDOM
         /// <param name="other"></param>
         public BinValueArray(BinValueArray other) : base(other)
         {
-            node = (Variant) other.node.Clone();
+            variant = (Variant) other.variant.Clone();
             storage = (BinStorage)other.storage.Clone();
             Limit = other.Limit;
             actual_size = other.actual_size;
@@ -161,7 +161,7 @@ namespace Gartalia.BinaryDOM
         {
             get
             {
-                return node.TypeSize;
+                return variant.TypeSize;
             }
         }
         public override long Count
@@ -172,12 +172,12 @@ namespace Gartalia.BinaryDOM
         {
             get
             {
-                return node.BigEndian;
+                return variant.BigEndian;
             }
             set
             {
                 // this is the internal temporary Variant we use for storing values
-                node.BigEndian = value;
+                variant.BigEndian = value;
             }
         }
         /// <summary>
@@ -185,7 +185,7 @@ namespace Gartalia.BinaryDOM
         /// </summary>
         public TypeCode VarType
         {
-            get { return node.VarType; }
+            get { return variant.VarType; }
         }
 
         public override long GetVirtualPosition(BinNode node)
@@ -214,8 +214,8 @@ namespace Gartalia.BinaryDOM
 
         public Variant GetValue(long index)
         {
-            storage.GetValue(index, node);
-            return node;
+            storage.GetValue(index, variant);
+            return variant;
         }
 
         public void AddValues(byte[] data)
@@ -266,7 +266,7 @@ namespace Gartalia.BinaryDOM
         /// <param name="str"></param>
         public void AddValues(Stream str)
         {
-            long toread;
+            long excess;
             long read = 0;
 
             if (Limit != long.MaxValue)
@@ -278,12 +278,12 @@ namespace Gartalia.BinaryDOM
             else
                 read = storage.AddRange(str);
             
-            toread = read % ElementSize;
-            if (toread != 0)
+            excess = read % ElementSize;
+            if (excess != 0)
             {
                 // last element is incomplete so remove it..
-                read = read - toread;
-                storage.Count -= toread;
+                read = read - excess;
+                storage.Count -= excess;
             }
             actual_size += read / ElementSize;
             ContentChanged();
@@ -332,7 +332,7 @@ namespace Gartalia.BinaryDOM
 
         public override string ToString()
         {
-            StringBuilder sb = new StringBuilder(node.TypeName);
+            StringBuilder sb = new StringBuilder(variant.TypeName);
             sb.AppendFormat("[{0}] = ", Limit != long.MaxValue ? Limit.ToString() : "*");
             sb.Append(storage.ToString());
             sb.Append(DumpDependencies());
@@ -358,12 +358,12 @@ namespace Gartalia.BinaryDOM
                     }
                     else
                     {
-                        enrichedname.Append(this.node.TypeName);
+                        enrichedname.Append(this.variant.TypeName);
                     }
                 }
                 else
                 {
-                    enrichedname.Append(this.node.TypeName);
+                    enrichedname.Append(this.variant.TypeName);
                 }
                 enrichedname.Append('[').Append(Count).Append(']');
                 return enrichedname.ToString();

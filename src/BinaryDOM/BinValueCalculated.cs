@@ -45,9 +45,9 @@ namespace Gartalia.BinaryDOM
 
         public override string ToString()
         {
-            return node.ToString();
+            return variant.ToString();
         }
 
-        public override string Description => node.TypeName;
+        public override string Description => variant.TypeName;
     }
 }

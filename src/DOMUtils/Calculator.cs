@@ -7,12 +7,12 @@ namespace Gartalia.DOMUtils
 	{
 		public string symbol;
 		public CalcOP operation;
-		public int priortity;
+		public int priority;
 		public Operation(string s, CalcOP op, int pri)
 		{
 			symbol = s;
 			operation = op;
-			priortity = pri;
+			priority = pri;
 		}
 	}
 
@@ -90,7 +90,7 @@ namespace Gartalia.DOMUtils
 		private readonly Stack<Operation> opers;
 
 		/// <summary>
-		/// Sets up the lexical analizer and performs some initialization chores.
+		/// Sets up the lexical analyzer and performs some initialization chores.
 		/// </summary>
 		public Calculator()
 		{
@@ -123,7 +123,7 @@ namespace Gartalia.DOMUtils
 		/// <summary>
 		/// Reads a full formula (stack's being unwinded at the end)
 		/// </summary>
-		/// <param name="breaks">empty if none, otherwise aa array of breaking lexemas</param>
+		/// <param name="breaks">empty if none, otherwise an array of breaking lexemas</param>
 		/// <exception cref="CompileException">throws if any syntax or semantic error</exception>
 		private void CompileFormula(int[] breaks)
 		{
@@ -158,7 +158,7 @@ namespace Gartalia.DOMUtils
 			string space = string.Empty;
 			bool next = true;
 			string lp;
-			// Process unarz minus
+			// Process unary minus
 			lx = tokenizer.NextLexema(out lp);
 			if (lx == (int)CalcOP.OP_MINUS)
 			{
@@ -264,7 +264,7 @@ namespace Gartalia.DOMUtils
 		}
 
 		/// <summary>
-		/// Unwinds progpand stack
+		/// Unwinds operator stack
 		/// </summary>
 		/// <param name="clear_root"/>
 		private void UnwindOperStack(bool clear_root)
@@ -311,7 +311,7 @@ namespace Gartalia.DOMUtils
 		}
 
 		/// <summary>
-		/// Fuctions, i.e., expression beginning with punctuation "(" 
+		/// Functions, i.e., expression beginning with punctuation "(" 
 		/// </summary>
 		/// <param name="nspace">namespace id, as passed here</param>
 		/// <param name="name">function spec as passed here</param>
@@ -367,7 +367,7 @@ namespace Gartalia.DOMUtils
 		/// <summary>
 		///	Indexing, i.e., expression beginning with a square bracket 
 		/// </summary>
-		/// <param name="name">operand before the bracket (may be emply)</param>
+		/// <param name="name">operand before the bracket (may be empty)</param>
 		private void CompileIndex(string name)
 		{
 			if (name.Length > 0)
@@ -412,7 +412,7 @@ namespace Gartalia.DOMUtils
 					opers.Push(operations[i]);
 				else
 				{
-					while ((opers.Peek().operation != CalcOP.OP_NOOP) && (opers.Peek().operation != CalcOP.OP_FUNC) && (opers.Peek().priortity >= operations[i].priortity))
+					while ((opers.Peek().operation != CalcOP.OP_NOOP) && (opers.Peek().operation != CalcOP.OP_FUNC) && (opers.Peek().priority >= operations[i].priority))
 						CalcHandler.AddOperator(opers.Pop().operation);
 					opers.Push(operations[i]);
 				}
@@ -423,7 +423,7 @@ namespace Gartalia.DOMUtils
 		}
 
 		/// <summary>
-		/// raises syntax or semantic error exeption with additional info
+		/// raises syntax or semantic error exception with additional info
 		/// (line number, offending lexema etc.)
 		/// </summary>
 		/// <param name="text">offending lexema</param>
