@@ -23,7 +23,7 @@ namespace Gartalia.DataViewer {
 		}
 
 		/// <summary>
-		/// Creata a new instance of this class.
+		/// Create a new instance of this class.
 		/// </summary>
 		public ErrorLogForm() => InitializeComponent();
 
@@ -44,8 +44,7 @@ namespace Gartalia.DataViewer {
 			// meanwhile appear on reopen.
 			listView.Items.Clear();
 			foreach (ErrorLogItem item in ViewerUtil.ErrorLog.Items) {
-				int imageIdx = ErrorLog.SeverityToIdx(item.Severity);
-				listView.Items.Add(item.Message, imageIdx);
+				listView.Items.Add(item.Message, ErrorLog.SeverityToIdx(item.Severity));
 			}
 		}
 

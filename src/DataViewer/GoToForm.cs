@@ -27,7 +27,7 @@ namespace Gartalia.DataViewer {
 		/// <summary>
 		/// Jump click.
 		/// </summary>
-		private void Button1_Click(object sender, EventArgs e) {
+		private void JumpClick(object sender, EventArgs e) {
 
 			// Empty input is ignored silently, with no message.
 			if (t_offset.Text.Length == 0) {
@@ -159,7 +159,7 @@ namespace Gartalia.DataViewer {
 			b_jump.TabIndex = 4;
 			b_jump.Text = "Jump";
 			b_jump.UseVisualStyleBackColor = true;
-			b_jump.Click += Button1_Click;
+			b_jump.Click += JumpClick;
 
 			b_cancel.DialogResult = DialogResult.Cancel;
 			b_cancel.Location = new Point(391, 53);

@@ -40,7 +40,7 @@ namespace Gartalia.DataViewer
         private bool m_treeSelectMode;
         private bool m_hexSelectMode;
 
-        private BinStorage m_store;             // Owner for all colldected data.
+        private BinStorage m_store;             // Owner for all collected data.
         private BinNode m_rootNode;             // One joined tree of all bin nodes
 
         // Temporary fields for find data.

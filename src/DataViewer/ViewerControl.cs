@@ -7,7 +7,6 @@ using Gartalia.BinaryDOM;
 using Be.Windows.Forms;
 using Gartalia.DataViewer.Properties;
 
-using MBDOM = Gartalia.BinaryDOM;
 using DOMUt = Gartalia.DOMUtils;
 
 namespace Gartalia.DataViewer
@@ -53,8 +52,7 @@ namespace Gartalia.DataViewer
                     treeBDOM.Nodes.Add(tn);
                     if (m_store != null)
                     {
-                        DynamicFileByteProvider provider = new DynamicFileByteProvider(m_store.GetStream());
-                        this.hexBox.ByteProvider = provider;
+                        this.hexBox.ByteProvider = new DynamicFileByteProvider(m_store.GetStream());
                         this.hexBox.Focus();
                     }
                     // This is set last, after the tree, the lookup and the hex provider exist.
@@ -116,8 +114,7 @@ namespace Gartalia.DataViewer
             if (a_node.ChildNodes != null)
             foreach (BinNode child in a_node.ChildNodes)
             {
-                TreeNode childNode = this.AddOneLevel(child);
-                tn.Nodes.Add(childNode);
+                tn.Nodes.Add(this.AddOneLevel(child));
             }
             BinLookup[a_node] = tn;
             return tn;
@@ -201,8 +198,7 @@ namespace Gartalia.DataViewer
         private void ReloadNativeView()
         {
             nativeView.Items.Clear();
-            List<string> views = ViewerUtil.GetNativeView(SelectedBinNode, m_nativeViewExpanded);
-            nativeView.Items.AddRange(views.ToArray());
+            nativeView.Items.AddRange(ViewerUtil.GetNativeView(SelectedBinNode, m_nativeViewExpanded).ToArray());
         }
 
         /// <summary>
@@ -315,7 +311,7 @@ namespace Gartalia.DataViewer
         }
 
         /// <summary>
-        /// Invokes find dialog, than finds first matching pattern.
+        /// Invokes find dialog, then finds first matching pattern.
         /// </summary>
         public void Find()
         {
@@ -418,7 +414,7 @@ namespace Gartalia.DataViewer
                 MessageBox.Show("Selected node does not have an alternative view", "Data Viewer");
         }
 
-        // Recirect inner viewer errors to outer container control.
+        // Redirect inner viewer errors to outer container control.
         private void Viewer_BinError(object sender, BinEventArgs e)
         {
             BinError?.Invoke(sender, e);
@@ -444,8 +440,7 @@ namespace Gartalia.DataViewer
             {
                 if (form.ShowDialog() == DialogResult.OK)
                 {
-                    long newOfs = form.Offset;
-                    this.Address = newOfs;
+                    this.Address = form.Offset;
                 }
             }
         }
@@ -581,13 +576,13 @@ namespace Gartalia.DataViewer
                 BinValue bv = SelectedBinNode as BinValue;
                 if (bv != null)
                 {
-                    long pp = bv.GetPointerLocation();
+                    long pointerLocation = bv.GetPointerLocation();
                     // -1 means the value is not a pointer. The location is used as a hex view
                     // offset. LookupBack then selects the whole target leaf, because
                     // m_hexSelectMode is not set here.
-                    if (pp != -1 && RootNode != null)
+                    if (pointerLocation != -1 && RootNode != null)
                     {
-                        hexBox.Select(pp, 1);
+                        hexBox.Select(pointerLocation, 1);
                         LookupBack();
                     }
                 }
